@@ -25,6 +25,18 @@ public class TrackBorder
 	private Mesh leftMesh;
 	private Mesh rightMesh;
 	
+	/// <summary>
+	/// Fills the shared UVs and triangles for rings of numBorderHQuads + 1 points over numVQuads + 1
+	/// rows, wound to face out of the tube. The texture repeats borderTexRepeat times along a
+	/// segment, mirrored on the right tube.
+	/// </summary>
+	public static void GenerateIndicesAndUVs(int numVQuads)
+	{
+		borderUVsLeft = TrackSegment.GridUVs(numBorderHQuads, numVQuads, 1f / numBorderHQuads, borderTexRepeat / numVQuads);
+		borderUVsRight = TrackSegment.GridUVs(numBorderHQuads, numVQuads, -1f / numBorderHQuads, borderTexRepeat / numVQuads);
+		borderTris = TrackSegment.GridTriangles(numBorderHQuads, numVQuads, true);
+	}
+
 	public TrackBorder(TrackSegment ts_)
 	{
 		ts = ts_;

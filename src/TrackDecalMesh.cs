@@ -23,6 +23,22 @@ public class TrackDecalMesh
 	
     private Mesh mesh;
 
+	/// <summary>
+	/// Sets the sizes of the n x n patch that GenerateVerts walks, and its UVs and triangles, wound
+	/// as the track's.
+	/// </summary>
+	public static void GenerateIndicesAndUVs(int n)
+	{
+		numHQuads = n;
+		numVQuads = n;
+		numHVerts = n + 1;
+		numVVerts = n + 1;
+		numTris = n * n * 2;
+		numTriIndices = numTris * 3;
+		uvs = TrackSegment.GridUVs(n, n, 1f / n, 1f / n);
+		tris = TrackSegment.GridTriangles(n, n, false);
+	}
+
 	public TrackDecalMesh(TrackSegment ts_, Transform parent_, Material mat_)
 	{
         tdm = new GameObject();

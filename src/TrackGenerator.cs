@@ -290,7 +290,7 @@ sealed class TrackGenerator : MonoBehaviour
 
 			// Angle and slope are negated here, so positive pan and traffic steer and climb the
 			// opposite way in segment space.
-			TrackSegment tss = new TrackSegment (i, prevTrackSegment, -deltaYAngle, -deltaSlope, deltaTilt);
+			TrackSegment tss = new TrackSegment (i, prevTrackSegment, -deltaYAngle, -deltaSlope, deltaTilt, TrackSegment.EMPTY_FLAG);
 			// Triangle indices are generated once, on the first segment only; later segments rely
 			// on that call having run.
 			if (i == 0) {

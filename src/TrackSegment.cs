@@ -179,6 +179,53 @@ public class TrackSegment {
 		}
 	}
 	
+	/// <summary>
+	/// Fills the UVs and triangles that every segment shares, and the borders' through TrackBorder.
+	/// The texture repeats every trackTextureLength rows along the track.
+	/// </summary>
+	public void generateTriangleIndices() {
+		_uvs = GridUVs(_numHQuads, _numVQuads, 1f / _numHQuads, 1f / trackTextureLength);
+		_tris = GridTriangles(_numHQuads, _numVQuads, false);
+		TrackBorder.GenerateIndicesAndUVs(_numVQuads);
+	}
+
+	/// <summary>
+	/// UVs for rows of cols + 1 vertices, rows + 1 rows: column i of row j gets (i * uStep, j * vStep).
+	/// </summary>
+	public static Vector2[] GridUVs(int cols, int rows, float uStep, float vStep) {
+		Vector2[] uvs = new Vector2[(cols + 1) * (rows + 1)];
+		for(int j = 0; j <= rows; j++) {
+			for(int i = 0; i <= cols; i++) {
+				uvs[j * (cols + 1) + i] = new Vector2(i * uStep, j * vStep);
+			}
+		}
+		return uvs;
+	}
+
+	/// <summary>
+	/// Two triangles per quad of the same grid. Unflipped, a grid whose rows run forward and whose
+	/// columns run right faces up; flipped, the winding is reversed.
+	/// </summary>
+	public static int[] GridTriangles(int cols, int rows, bool flip) {
+		int[] tris = new int[cols * rows * 6];
+		int t = 0;
+		for(int j = 0; j < rows; j++) {
+			for(int i = 0; i < cols; i++) {
+				int here = j * (cols + 1) + i;
+				int ahead = here + cols + 1;
+				int side = flip ? ahead : here + 1;
+				ahead = flip ? here + 1 : ahead;
+				tris[t++] = here;
+				tris[t++] = ahead;
+				tris[t++] = side;
+				tris[t++] = ahead;
+				tris[t++] = here + cols + 2;
+				tris[t++] = side;
+			}
+		}
+		return tris;
+	}
+
 	public Vector3[] getVerts() {
 		return _verts;
 	}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
+using UnityEngine;
+
+/// <summary>
+/// The start: builds the scene, runs frames at about 60 a second, takes one command a frame from
+/// standard input and prints the screen whenever what is drawn changes. End of input quits.
+/// </summary>
+public static class Program {
+	static readonly BlockingCollection<string> commands = new BlockingCollection<string>();
+
+	public static int Main(string[] args) {
+		GameScene.Build(args.Length == 2 && args[0] == "--web" ? args[1] : null);
+		new Thread(() => {
+			string line;
+			while ((line = Console.In.ReadLine()) != null) {
+				commands.Add(line);
+			}
+			commands.CompleteAdding();
+		}) { IsBackground = true }.Start();
+
+		Stopwatch clock = Stopwatch.StartNew();
+		double waitUntil = 0, lastPrint = -1;
+		string shown = "", shownState = "";
+		while (!Host.Ended) {
+			string command;
+			if (clock.Elapsed.TotalSeconds >= waitUntil && !Host.InputPending && commands.TryTake(out command)) {
+				waitUntil = clock.Elapsed.TotalSeconds + Run(command);
+			}
+			if (commands.IsCompleted && clock.Elapsed.TotalSeconds >= waitUntil && !Host.InputPending) {
+				Host.Quit();
+			}
+			double start = clock.Elapsed.TotalSeconds;
+			Host.Frame();
+			string state = URStateManager.instance().top().GetType().Name;
+			string screen = Host.ScreenText();
+			bool due = start - lastPrint >= 0.25 || state != shownState || Host.Ended;
+			if (screen != shown && due) {
+				Console.WriteLine("== " + state + "\n" + screen);
+				shown = screen;
+				shownState = state;
+				lastPrint = start;
+			}
+			int rest = (int)((start + 1 / 60.0 - clock.Elapsed.TotalSeconds) * 1000);
+			if (rest > 0) {
+				Thread.Sleep(rest);
+			}
+		}
+		return 0;
+	}
+
+	/// <summary>Queues one command; returns the seconds to wait before the next.</summary>
+	static double Run(string line) {
+		string[] words = line.Trim().Split(new char[] { ' ' }, 2);
+		string rest = words.Length > 1 ? words[1] : "";
+		int last = rest.LastIndexOf(' ');
+		try {
+			switch (words[0]) {
+			case "click":
+				Host.Click(rest);
+				break;
+			case "key":
+				Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+				break;
+			case "axis":
+				Host.Axis(rest.Substring(0, last), Number(rest.Substring(last + 1)));
+				break;
+			case "slide":
+				Host.Slide(rest.Substring(0, last), Number(rest.Substring(last + 1)));
+				break;
+			case "scroll":
+				Host.Scroll(Number(rest));
+				break;
+			case "wait":
+				return Number(rest);
+			case "":
+				break;
+			default:
+				Console.Error.WriteLine("unknown command: " + line);
+				break;
+			}
+		} catch (Exception e) {
+			Console.Error.WriteLine("bad command: " + line + " (" + e.Message + ")");
+		}
+		return 0;
+	}
+
+	static float Number(string s) {
+		return float.Parse(s, CultureInfo.InvariantCulture);
+	}
+}

@@ -1,0 +1,6 @@
+// Stand-in for Unity's standard-assets glow image effect: a renderer's work, so nothing is drawn;
+// it is only enabled or disabled.
+using UnityEngine;
+
+public class GlowEffect : ImageEffectBase {
+}
