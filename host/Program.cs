@@ -32,6 +32,7 @@ public static class Program {
 			}
 			if (commands.IsCompleted && clock.Elapsed.TotalSeconds >= waitUntil && !Host.InputPending) {
 				Host.Quit();
+				break;
 			}
 			double start = clock.Elapsed.TotalSeconds;
 			Host.Frame();

@@ -219,10 +219,10 @@ public class URGameMode
 		// if we are in "easy" mode we have to check how many lanes we move.
 		if(URConfig.instance().easy_blocks == true)
 		{
-			// lastLane is never assigned in this class, so it stays -1 and this returns at once
-			// unless a subclass sets it.
+			// The first block, or one in the same lane as the block before, stays where it is.
 			if(lastLane == -1 || lastLane == lane)
 			{
+				lastLane = lane;
 				return lane;
 			}
 			
@@ -239,6 +239,7 @@ public class URGameMode
 		// The clamped result is discarded, so lane is unchanged.
 		Mathf.Clamp(lane, 0, URConfig.instance().num_lanes);
 		
+		lastLane = lane;
 		return lane;
 	}
 }

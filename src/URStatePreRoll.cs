@@ -13,6 +13,20 @@ public class URStatePreRoll:URStateBasic
 	private Vector3 carSpawnPosition;
 	private Vector3 carStartPosition;
 
+	/// <summary>
+	/// The car glides from where it stands to where VehicleMover puts it at buffer 0 in the middle of
+	/// the track.
+	/// </summary>
+	void Start()
+	{
+		_name = "PreRoll";
+		_timer = 0;
+		car = GameObject.Find("URMain").GetComponent<URStateIngame>().car;
+		carSpawnPosition = car.transform.position;
+		float height = car.GetComponent<VehicleMover>().height;
+		carStartPosition = TrackGenerator.instance().getPosAt(0, 0.5f) + height * TrackGenerator.instance().getNormalAt(0, 0.5f);
+	}
+
 	// Update is called once per frame
 	void Update () 
 	{

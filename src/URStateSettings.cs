@@ -70,6 +70,8 @@ public class URStateSettings : URStateBasic
 
 		//prepare quality dialog
 		qualityIndex = URConfig.instance().quality_level;
+		// Named in QualityLevel's order, which the dialog's Accept maps the index to.
+		qualities = System.Enum.GetNames(typeof(QualityLevel));
 
 		backgroundTexture = Resources.Load("textures/GUI/menuscreen_blank") as Texture2D;
 		popupBackgroundTexture = Resources.Load("textures/GUI/menuscreen_popup") as Texture2D;

@@ -130,9 +130,10 @@ public class URStateStats : URStateBasic
 	 Rect repeat_rect = new Rect(Screen.width-380,220,350,90);
 		 if(GUI.Button(repeat_rect, "Repeat"))
 		 { 
-			 // Stats are reset and the results state is popped before the pre-roll state is
-			 // pushed, so the new run starts clean and returns here.
+			 // Stats are reset, the blocks brought back and the results state is popped before the
+			 // pre-roll state is pushed, so the new run starts clean and returns here.
 			 gs.reset();
+			 GameObject.Find("URMain").GetComponent<URStateIngame>().gameMode.Repeat();
 			 URStateManager.instance().removeTop();
 			 AudioPlayer ap = GameObject.Find("URMain").GetComponent<AudioPlayer>();
 			 ap.Rewind();

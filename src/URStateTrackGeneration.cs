@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Shows a progress bar while TrackGenerator builds the track in a coroutine, then hands over to
-/// the in-game state.
+/// the intro.
 /// </summary>
 public class URStateTrackGeneration : URStateBasic 
 {
@@ -51,7 +51,7 @@ public class URStateTrackGeneration : URStateBasic
 	{ 
         if(this != URStateManager.instance().top())	return;
         GUI.skin = GUISkins.instance().defaultSkin;
-		// The state pops itself once generation is ready; finish() then pushes the in-game state.
+		// The state pops itself once generation is ready; finish() then pushes the intro.
 		if(TrackGenerator.instance().isReady)
 		{
             // if generation process is finished, we can do next state
@@ -72,6 +72,6 @@ public class URStateTrackGeneration : URStateBasic
 		// The camera is placed relative to where it was before generation, not relative to the
 		// overview position.
 		camera.transform.position = originalCameraPos + new Vector3(0,15,-10);
-		URStateManager.instance().pushState(gameObject.AddComponent<URStateIngame>());
+		URStateManager.instance().pushState(gameObject.AddComponent<URStateIntro>());
 	}
 }
