@@ -218,15 +218,19 @@ namespace UnityEngine {
 
 			Input.keyThisFrame = KeyCode.None;
 			Input.scrollThisFrame = 0;
+			DestroyQueued();
+			frameCount++;
+			if (quitRequested && !ended) {
+				Quit();
+			}
+		}
+
+		static void DestroyQueued() {
 			foreach (Object o in destroyQueue.ToArray()) {
 				o.DestroyNow();
 			}
 			destroyQueue.Clear();
 			components.RemoveAll(c => c.destroyed);
-			frameCount++;
-			if (quitRequested && !ended) {
-				Quit();
-			}
 		}
 
 		static void InputPass(string[] input) {
@@ -283,6 +287,7 @@ namespace UnityEngine {
 					Send(c, "OnApplicationQuit");
 				}
 			}
+			DestroyQueued();
 			PlayerPrefs.Save();
 		}
 
