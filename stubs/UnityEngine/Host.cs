@@ -244,7 +244,7 @@ namespace UnityEngine {
 			} else {
 				e.type = input[0] == "click" ? EventType.MouseUp : EventType.MouseDrag;
 				clickText = input[1];
-				target = input[0] == "click" ? Drawn.FindIndex(c => c.text == input[1] || c.items != null && c.items.Contains(input[1])) : -1;
+				target = input[0] == "click" ? Drawn.FindIndex(c => (c.kind == "button" || c.kind == "toggle") && c.text == input[1] || c.items != null && c.items.Contains(input[1])) : -1;
 				if (target < 0) {
 					target = Drawn.FindIndex(c => c.label == input[1] && (c.kind == "slider" || c.kind == "toggle"));
 				}
