@@ -1,17 +1,12 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class RaceTests {
 	static URStateIngame Ingame { get { return GameObject.Find("URMain").GetComponent<URStateIngame>(); } }
 	static Obstacle[] Blocks { get { return TrackGenerator._obstacles.Cast<Obstacle>().ToArray(); } }
-
-	static ArrayList Queue(URGameMode mode) {
-		return (ArrayList)typeof(URGameMode).GetField("obstacles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mode);
-	}
 
 	static void StartRace(string mode) {
 		TestGame.Start("game_mode=" + mode + "\n");
@@ -86,7 +81,7 @@ public class RaceTests {
 
 		RaceToResults();
 		GameStats stats = Ingame.gameMode.stats;
-		Assert.True(stats.greenHits + stats.blueHits > 0 && Queue(Ingame.gameMode).Count == 0);
+		Assert.True(stats.greenHits + stats.blueHits > 0 && TestGame.Queue(Ingame.gameMode).Count == 0);
 		Assert.True(Vector3.Distance(car.transform.position, TrackGenerator.instance().GetLastPosInTrack()) < 30);
 		foreach (string label in new[] { "label Song: song.wav", "label GameMode: " + mode, "label = Overall Points: " + 2 * stats.points,
 				"label Collected Blocks: " + (stats.greenHits + stats.blueHits + stats.redHits) + " / " + Blocks.Length,
@@ -143,7 +138,7 @@ public class RaceTests {
 		TestGame.Click("Repeat");
 		Assert.Equal("URStatePreRoll", TestGame.Top);
 		Assert.Equal(0, stats.points + stats.greenHits + stats.blueHits);
-		Assert.Equal(Blocks.Length, Queue(Ingame.gameMode).Count);
+		Assert.Equal(Blocks.Length, TestGame.Queue(Ingame.gameMode).Count);
 		RaceToResults();
 		Assert.True(stats.greenHits + stats.blueHits > 0);
 	}

@@ -53,6 +53,11 @@ public static class TestGame {
 		Host.Frame();
 	}
 
+	/// <summary>The blocks a game mode still waits for.</summary>
+	public static ArrayList Queue(URGameMode mode) {
+		return (ArrayList)typeof(URGameMode).GetField("obstacles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mode);
+	}
+
 	public static bool Shows(string control) { return Host.Drawn.Any(c => c.ToString() == control); }
 
 	/// <summary>A 16-bit stereo wav of quiet noise with loud clicks; pan -1 is left, 1 right.</summary>
