@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class VisuTests {
+	// One tone per spectrum band, each on a whole FFT bin so that every 512-sample buffer has the
+	// same spectrum: at Levels of full loudness up to buffer 240, at full loudness after it.
+	static readonly int[] Bins = { 1, 4, 10, 20, 60, 150 };
+	static readonly float[] Levels = { 0.9f, 0.6f, 0.3f, 0.8f, 0.45f, 0.15f };
+	const int LoudFrom = 240;
+
+	static string WriteTones(string name) {
+		int n = 300 * 512;
+		string path = Path.Combine(TestGame.Folder, name);
+		using (BinaryWriter w = new BinaryWriter(File.Create(path))) {
+			w.Write("RIFF".ToCharArray());
+			w.Write(36 + n * 2);
+			w.Write("WAVEfmt ".ToCharArray());
+			w.Write(16);
+			w.Write((short)1);
+			w.Write((short)1);
+			w.Write(44100);
+			w.Write(44100 * 2);
+			w.Write((short)2);
+			w.Write((short)16);
+			w.Write("data".ToCharArray());
+			w.Write(n * 2);
+			for (int i = 0; i < n; i++) {
+				double v = 0;
+				for (int b = 0; b < Bins.Length; b++) {
+					v += (i < LoudFrom * 512 ? Levels[b] : 1) * 0.1 * Math.Sin(2 * Math.PI * Bins[b] * i / 512);
+				}
+				w.Write((short)(v * 32767));
+			}
+		}
+		return path;
+	}
+
+	/// <summary>Band b's bar is its colour from the top row down to Levels[b] of the height, bands right to left.</summary>
+	static void AssertBars(Texture2D tex, Color[] colors) {
+		int size = tex.height, width = (tex.width + colors.Length - 1) / colors.Length;
+		for (int x = 0; x < tex.width; x++) {
+			int band = colors.Length - 1 - x / width;
+			for (int y = 0; y < size; y++) {
+				Assert.Equal(y >= size - (int)(Levels[band] * size) ? colors[band] : Color.clear, tex.GetPixel(x, y));
+			}
+		}
+	}
+
+	static void AssertNear(float r, float g, float b, float a, Color c) {
+		Assert.True(Math.Abs(c.r - r) + Math.Abs(c.g - g) + Math.Abs(c.b - b) + Math.Abs(c.a - a) < 0.01f, c + " for " + new Color(r, g, b, a));
+	}
+
+	static bool Playing() { return AudioPlayer.Instance.IsPlaying(); }
+
+	[Fact]
+	public void TrackBorderAuraAndParticlesShowTheSpectrumDuringARace() {
+		TestGame.Start();
+		WriteTones("tones.wav");
+		TestGame.PlaySong("tones.wav");
+		Assert.True(TestGame.Until(() => TestGame.Top == "URStateIngame" && Playing(), 10), TestGame.Top);
+		Host.RunFor(1);
+		Assert.InRange(AudioPlayer.Instance.GetBufferPosition(), 50, LoudFrom - 1);
+
+		VisuTrackBorder border = GameObject.Find("URMain").GetComponent<VisuTrackBorder>();
+		AssertBars((Texture2D)GameObject.Find("borderLeft0").renderer.sharedMaterial.mainTexture, border.colors);
+
+		GameObject car = GameObject.Find(GameScene.CarName + "(Clone)");
+		foreach (Color c in ((Texture2D)car.renderer.sharedMaterial.mainTexture).GetPixels()) {
+			AssertNear(Levels[0], Levels[1], Levels[2], 1, c);
+		}
+		// From black, each colour has gone the same share (its alpha) of the way to its bands.
+		Color[] particles = car.GetComponent<ParticleAnimator>().colorAnimation;
+		int[] firstBand = { 0, 1, 2, 0 };
+		for (int i = 0; i < 4; i++) {
+			float a = particles[i].a;
+			int b = firstBand[i];
+			Assert.InRange(a, 0.3f, 0.99f);
+			AssertNear(Levels[b] * a, Levels[b + 1] * a, Levels[b + 2] * a, a, particles[i]);
+		}
+	}
+
+	[Fact]
+	public void VisuTestAnalysesPlaysAndDrawsBandBarsOnItsSharedMaterial() {
+		TestGame.Start();
+		GameObject screen = new GameObject("screen");
+		screen.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		VisuTest visu = screen.AddComponent<VisuTest>();
+		visu.path = WriteTones("tones.wav");
+		Assert.True(TestGame.Until(() => screen.renderer.sharedMaterial.mainTexture != null));
+		Assert.True(Playing());
+		Assert.InRange(AudioPlayer.Instance.GetBufferPosition(), 0, LoudFrom - 1);
+		AssertBars((Texture2D)screen.renderer.sharedMaterial.mainTexture, visu.colors);
+	}
+
+	[Fact]
+	public void WASDControlMovesAlongItsForwardAndRightByTheAxes() {
+		TestGame.Start();
+		GameObject walker = new GameObject("walker");
+		walker.transform.position = new Vector3(1, 2, 3);
+		walker.transform.rotation = Quaternion.Euler(0, 90, 0);
+		Component control = walker.AddComponent(typeof(VisuTest).Assembly.GetType("WASDControl"));
+		control.GetType().GetField("_speed").SetValue(control, 4f);
+		Host.Axis("Vertical", 1);
+		Host.Axis("Horizontal", -0.5f);
+		float start = Time.time;
+		Host.RunFor(0.5f);
+		// Forward is +x and right is -z once turned 90 degrees about y.
+		Vector3 expected = new Vector3(1, 2, 3) + new Vector3(1, 0, 0.5f) * 4 * (Time.time - start);
+		Assert.True(Vector3.Distance(expected, walker.transform.position) < 1e-3f, walker.transform.position + " for " + expected);
+		Assert.True(walker.transform.position.x > 2);
+	}
+
+	[Fact]
+	public void RaceModeCountsGreenAndBlueHitsWithoutMultiplier() {
+		TestGame.Start();
+		AudioAnalyzer.Instance.Analyze(WriteTones("tones.wav"), 0.5f);
+		Assert.True(TestGame.Until(() => AudioAnalyzer.Instance.isReady));
+		URRace race = new URRace();
+		for (int i = 0; i < 12; i++) {
+			race.notifyHit(Obstacle.GREEN);
+		}
+		race.notifyHit(Obstacle.BLUE);
+		race.notifyHit(Obstacle.RED);
+		race.notifyHit(Obstacle.BLUE);
+		Assert.Equal(12, race.stats.greenHits);
+		Assert.Equal(2, race.stats.blueHits);
+		Assert.Equal(12 * 5 + 2 * 15, race.stats.points);
+	}
+}
