@@ -24,8 +24,8 @@ public class VisuTrackBorder : MonoBehaviour
 	}
 	
 	void FixedUpdate(){
-		// Normalised only once, the first frame the analyzer is ready.
-		if(spectrum == null && AudioAnalyzer.Instance.isReady){
+		// Normalised once per analysis, when it is ready.
+		if(spectrum != AudioAnalyzer.Instance.Spectrum && AudioAnalyzer.Instance.isReady && !AudioAnalyzer.Instance.isRunning){
 			GetSpectrum ();
 		}
 		

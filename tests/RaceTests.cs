@@ -21,7 +21,7 @@ public class RaceTests {
 	[Fact]
 	public void AnalysisAndGenerationShowTheirProgressThenTheTrack() {
 		TestGame.Start();
-		TestGame.WriteSong("song.wav", 3, 0.3f, TestGame.Beats(3));
+		TestGame.WriteSong("song.wav", 30, 0.3f, TestGame.Beats(30));
 		TestGame.Click("Select Song");
 		TestGame.Click("song.wav");
 		List<string> seen = new List<string>();
