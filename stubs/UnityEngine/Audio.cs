@@ -13,16 +13,20 @@ namespace UnityEngine {
 		internal WWW source;
 		int sampleCount;
 		int sampleRate = 44100;
-		bool loaded;
+		bool loaded, read;
 
 		public bool isReadyToPlay {
 			get {
-				if (!loaded && source != null && source.isDone && source.error == null) {
-					loaded = ReadLength(source.bytes, out sampleCount, out sampleRate);
+				if (!read && source != null && source.isDone) {
+					read = true;
+					loaded = source.error == null && ReadLength(source.bytes, out sampleCount, out sampleRate);
 				}
 				return loaded;
 			}
 		}
+
+		/// <summary>True once its download has ended without a playable clip: it never becomes ready.</summary>
+		internal bool failed { get { return !isReadyToPlay && read; } }
 
 		public int samples { get { return isReadyToPlay ? sampleCount : 0; } }
 		public int frequency { get { return sampleRate; } }
@@ -93,7 +97,12 @@ namespace UnityEngine {
 				}
 				if (waitingForClip && current.isReadyToPlay) {
 					waitingForClip = false;
-					clock.Restart();
+					if (playing) {
+						clock.Restart();
+					}
+				} else if (waitingForClip && current.failed) {
+					Debug.LogWarning("AudioSource: " + current.name + " cannot be played: " + (current.source.error ?? "no audio data"));
+					waitingForClip = playing = false;
 				}
 				return waitingForClip ? 0 : Math.Min(basePosition + clock.Elapsed.TotalSeconds * speed * current.frequency, current.samples);
 			}
@@ -110,7 +119,10 @@ namespace UnityEngine {
 		public int timeSamples { get { return (int)Position; } }
 
 		public bool isPlaying {
-			get { return playing && current != null && (waitingForClip || Position < current.samples); }
+			get {
+				double position = Position;
+				return playing && current != null && (waitingForClip || position < current.samples);
+			}
 		}
 
 		/// <summary>Resumes after Pause, else starts from the beginning; a clip still arriving starts once it is there.</summary>
@@ -152,7 +164,7 @@ namespace UnityEngine {
 		AudioClip clip;
 
 		public WWW(string url) {
-			url = Regex.Replace(url, "^(https?|file):/(?!/)", "$1://");
+			url = Regex.Replace(Regex.Replace(url, "^(https?):/(?!/)", "$1://"), "^file:/(?!/)", "file:///");
 			Uri page;
 			if (!Uri.IsWellFormedUriString(url, UriKind.Absolute) && Uri.TryCreate(Application.srcValue, UriKind.Absolute, out page)) {
 				url = new Uri(page, url).AbsoluteUri;
@@ -167,6 +179,9 @@ namespace UnityEngine {
 					body = File.ReadAllBytes(new Uri(url).LocalPath);
 				} else {
 					using (WebClient client = new WebClient()) {
+						if (new Uri(url).IsLoopback) {
+							client.Proxy = null;
+						}
 						body = client.DownloadData(url);
 					}
 				}
