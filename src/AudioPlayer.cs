@@ -124,7 +124,9 @@ public class AudioPlayer : MonoBehaviour
 	
 	IEnumerator PlayRoutine ()
 	{
-		yield return audio.clip.isReadyToPlay;	
+		while (!audio.clip.isReadyToPlay) {
+			yield return null;
+		}
 		audio.Play ();
 	}
 
