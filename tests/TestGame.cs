@@ -75,6 +75,12 @@ public static class TestGame {
 				mono[start + k] += loudness * (float)(Math.Sin(2 * Math.PI * 300 * k / rate) * Math.Exp(-k / 400.0));
 			}
 		}
+		return WriteWav(name, mono, pan);
+	}
+
+	/// <summary>A 16-bit stereo wav at 44100 Hz of the samples, panned as WriteSong says.</summary>
+	public static string WriteWav(string name, float[] samples, float pan) {
+		int n = samples.Length;
 		string path = Path.Combine(Folder, name);
 		using (BinaryWriter w = new BinaryWriter(File.Create(path))) {
 			w.Write("RIFF".ToCharArray());
@@ -83,15 +89,15 @@ public static class TestGame {
 			w.Write(16);
 			w.Write((short)1);
 			w.Write((short)2);
-			w.Write(rate);
-			w.Write(rate * 4);
+			w.Write(44100);
+			w.Write(44100 * 4);
 			w.Write((short)4);
 			w.Write((short)16);
 			w.Write("data".ToCharArray());
 			w.Write(n * 4);
 			for (int i = 0; i < n; i++) {
-				w.Write((short)(Mathf.Clamp(mono[i] * Math.Min(1, 1 - pan), -1, 1) * 32767));
-				w.Write((short)(Mathf.Clamp(mono[i] * Math.Min(1, 1 + pan), -1, 1) * 32767));
+				w.Write((short)(Mathf.Clamp(samples[i] * Math.Min(1, 1 - pan), -1, 1) * 32767));
+				w.Write((short)(Mathf.Clamp(samples[i] * Math.Min(1, 1 + pan), -1, 1) * 32767));
 			}
 		}
 		return path;

@@ -11,30 +11,13 @@ public class VisuTests {
 	const int LoudFrom = 240;
 
 	static string WriteTones(string name) {
-		int n = 300 * 512;
-		string path = Path.Combine(TestGame.Folder, name);
-		using (BinaryWriter w = new BinaryWriter(File.Create(path))) {
-			w.Write("RIFF".ToCharArray());
-			w.Write(36 + n * 2);
-			w.Write("WAVEfmt ".ToCharArray());
-			w.Write(16);
-			w.Write((short)1);
-			w.Write((short)1);
-			w.Write(44100);
-			w.Write(44100 * 2);
-			w.Write((short)2);
-			w.Write((short)16);
-			w.Write("data".ToCharArray());
-			w.Write(n * 2);
-			for (int i = 0; i < n; i++) {
-				double v = 0;
-				for (int b = 0; b < Bins.Length; b++) {
-					v += (i < LoudFrom * 512 ? Levels[b] : 1) * 0.1 * Math.Sin(2 * Math.PI * Bins[b] * i / 512);
-				}
-				w.Write((short)(v * 32767));
+		float[] samples = new float[300 * 512];
+		for (int i = 0; i < samples.Length; i++) {
+			for (int b = 0; b < Bins.Length; b++) {
+				samples[i] += (i < LoudFrom * 512 ? Levels[b] : 1) * 0.1f * (float)Math.Sin(2 * Math.PI * Bins[b] * i / 512);
 			}
 		}
-		return path;
+		return TestGame.WriteWav(name, samples, 0);
 	}
 
 	/// <summary>Band b's bar is its colour from the top row down to Levels[b] of the height, bands right to left.</summary>
