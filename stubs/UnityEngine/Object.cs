@@ -35,9 +35,7 @@ namespace UnityEngine {
 		}
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			GameObject go = (GameObject)original;
-			Transform t = go.transform;
-			return GameObject.Clone(go, () => { t.position = position; t.rotation = rotation; });
+			return GameObject.Clone((GameObject)original, t => { t.position = position; t.rotation = rotation; });
 		}
 
 		public static void Destroy(Object o) {
@@ -161,7 +159,7 @@ namespace UnityEngine {
 		/// Copies the hierarchy with every component; fields that point into the original point into
 		/// the copy. Awake runs on the copy once it is placed.
 		/// </summary>
-		internal static GameObject Clone(GameObject original, Action place) {
+		internal static GameObject Clone(GameObject original, Action<Transform> place) {
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			GameObject copy = CopyTree(original, map);
 			copy.name = original.name + "(Clone)";
@@ -171,16 +169,7 @@ namespace UnityEngine {
 				}
 			}
 			if (place != null) {
-				Transform t = original.transform;
-				Vector3 p = t.localPosition;
-				Quaternion q = t.localRotation;
-				t.localPosition = Vector3.zero;
-				t.localRotation = Quaternion.identity;
-				place();
-				copy.transform.localPosition = t.localPosition;
-				copy.transform.localRotation = t.localRotation;
-				t.localPosition = p;
-				t.localRotation = q;
+				place(copy.transform);
 			}
 			foreach (Object o in map.Values) {
 				if (o is Component) {
