@@ -42,12 +42,9 @@ public class WiringTracker : MonoBehaviour
 		byte[] b = System.BitConverter.GetBytes ((float)1);
 		socket.SendTo (b, b.Length, SocketFlags.None, remote_ep);
 
+		isRunning = true;
 		fred = new Thread (new ThreadStart (ReceiveDataThread));
 		fred.Start ();
-		
-		// Set after the thread starts; the loop checks it, so the thread may exit at once if it
-		// looks before this assignment.
-		isRunning = true;
 	}
 	
 	public void Stop()

@@ -26,6 +26,7 @@ public class MenuTests {
 		track.StartCoroutine(track.Generate(AudioAnalyzer.Instance.numOfSegments, 12, 86, 2, 1.5f));
 		TestGame.Until(() => track.isReady);
 		track.StartCoroutine(track.CreateDecalMeshes());
+		Host.RunFor(0.2f);
 		AudioPlayer.Instance.Load(song);
 		AudioPlayer.Instance.Play();
 
