@@ -5,7 +5,7 @@ using System.Globalization;
 using System.IO;
 
 namespace UnityEngine {
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, WindowsWebPlayer, WindowsEditor, LinuxPlayer }
+	public enum RuntimePlatform { WindowsPlayer, OSXWebPlayer, WindowsWebPlayer, LinuxPlayer }
 
 	/// <summary>
 	/// Kept in a plain key=value text file, saved when the application quits. The file is
@@ -82,7 +82,6 @@ namespace UnityEngine {
 		public static int height { get { return current.height; } }
 		public static Resolution currentResolution { get { return current; } }
 		public static bool lockCursor;
-		public static bool fullScreen;
 
 		public static Resolution[] resolutions {
 			get {
@@ -96,7 +95,6 @@ namespace UnityEngine {
 
 		public static void SetResolution(int width, int height, bool fullscreen) {
 			current = new Resolution { width = width, height = height };
-			fullScreen = fullscreen;
 		}
 	}
 
