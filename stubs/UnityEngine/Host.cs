@@ -111,7 +111,7 @@ namespace UnityEngine {
 				if (message == "OnGUI") {
 					GUI.BeginCall();
 				}
-				if (!b.destroyed && b.enabled && message != null) {
+				if (!b.destroyed && b.enabled) {
 					Send(b, message);
 				}
 			}
