@@ -9,23 +9,23 @@ public class VisuTests {
 	static readonly float[] Levels = { 0.9f, 0.6f, 0.3f, 0.8f, 0.45f, 0.15f };
 	const int LoudFrom = 240;
 
-	static string WriteTones(string name) {
+	static string WriteTones(string name, float[] levels) {
 		float[] samples = new float[300 * 512];
 		for (int i = 0; i < samples.Length; i++) {
 			for (int b = 0; b < Bins.Length; b++) {
-				samples[i] += (i < LoudFrom * 512 ? Levels[b] : 1) * 0.1f * (float)Math.Sin(2 * Math.PI * Bins[b] * i / 512);
+				samples[i] += (i < LoudFrom * 512 ? levels[b] : 1) * 0.1f * (float)Math.Sin(2 * Math.PI * Bins[b] * i / 512);
 			}
 		}
 		return TestGame.WriteWav(name, samples, 0);
 	}
 
-	/// <summary>Band b's bar is its colour from the top row down to Levels[b] of the height, bands right to left.</summary>
-	static void AssertBars(Texture2D tex, Color[] colors) {
+	/// <summary>Band b's bar is its colour from the top row down to levels[b] of the height, bands right to left.</summary>
+	static void AssertBars(Texture2D tex, Color[] colors, float[] levels) {
 		int size = tex.height, width = (tex.width + colors.Length - 1) / colors.Length;
 		for (int x = 0; x < tex.width; x++) {
 			int band = colors.Length - 1 - x / width;
 			for (int y = 0; y < size; y++) {
-				Assert.Equal(y >= size - (int)(Levels[band] * size) ? colors[band] : Color.clear, tex.GetPixel(x, y));
+				Assert.Equal(y >= size - (int)(levels[band] * size) ? colors[band] : Color.clear, tex.GetPixel(x, y));
 			}
 		}
 	}
@@ -39,14 +39,14 @@ public class VisuTests {
 	[Fact]
 	public void TrackBorderAuraAndParticlesShowTheSpectrumDuringARace() {
 		TestGame.Start();
-		WriteTones("tones.wav");
+		WriteTones("tones.wav", Levels);
 		TestGame.PlaySong("tones.wav");
 		Assert.True(TestGame.Until(() => TestGame.Top == "URStateIngame" && Playing(), 10), TestGame.Top);
 		Host.RunFor(1);
 		Assert.InRange(AudioPlayer.Instance.GetBufferPosition(), 50, LoudFrom - 1);
 
 		VisuTrackBorder border = GameObject.Find("URMain").GetComponent<VisuTrackBorder>();
-		AssertBars((Texture2D)GameObject.Find("borderLeft0").renderer.sharedMaterial.mainTexture, border.colors);
+		AssertBars((Texture2D)GameObject.Find("borderLeft0").renderer.sharedMaterial.mainTexture, border.colors, Levels);
 
 		GameObject car = GameObject.Find(GameScene.CarName + "(Clone)");
 		foreach (Color c in ((Texture2D)car.renderer.sharedMaterial.mainTexture).GetPixels()) {
@@ -64,16 +64,33 @@ public class VisuTests {
 	}
 
 	[Fact]
+	public void TrackBorderShowsTheNextSongsSpectrum() {
+		TestGame.Start();
+		WriteTones("first.wav", Levels);
+		float[] reversed = (float[])Levels.Clone();
+		Array.Reverse(reversed);
+		WriteTones("second.wav", reversed);
+		TestGame.PlaySong("first.wav");
+		Assert.True(TestGame.Until(() => TestGame.Top == "URStateStats", 15), TestGame.Top);
+		TestGame.Click("Main Menu");
+		TestGame.PlaySong("second.wav");
+		Assert.True(TestGame.Until(() => TestGame.Top == "URStateIngame" && Playing(), 10), TestGame.Top);
+		Host.RunFor(1);
+		VisuTrackBorder border = GameObject.Find("URMain").GetComponent<VisuTrackBorder>();
+		AssertBars((Texture2D)GameObject.Find("borderLeft0").renderer.sharedMaterial.mainTexture, border.colors, reversed);
+	}
+
+	[Fact]
 	public void VisuTestAnalysesPlaysAndDrawsBandBarsOnItsSharedMaterial() {
 		TestGame.Start();
 		GameObject screen = new GameObject("screen");
 		screen.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
 		VisuTest visu = screen.AddComponent<VisuTest>();
-		visu.path = WriteTones("tones.wav");
+		visu.path = WriteTones("tones.wav", Levels);
 		Assert.True(TestGame.Until(() => screen.renderer.sharedMaterial.mainTexture != null));
 		Assert.True(Playing());
 		Assert.InRange(AudioPlayer.Instance.GetBufferPosition(), 0, LoudFrom - 1);
-		AssertBars((Texture2D)screen.renderer.sharedMaterial.mainTexture, visu.colors);
+		AssertBars((Texture2D)screen.renderer.sharedMaterial.mainTexture, visu.colors, Levels);
 	}
 
 	[Fact]
@@ -97,7 +114,7 @@ public class VisuTests {
 	[Fact]
 	public void RaceModeCountsGreenAndBlueHitsWithoutMultiplier() {
 		TestGame.Start();
-		AudioAnalyzer.Instance.Analyze(WriteTones("tones.wav"), 0.5f);
+		AudioAnalyzer.Instance.Analyze(WriteTones("tones.wav", Levels), 0.5f);
 		Assert.True(TestGame.Until(() => AudioAnalyzer.Instance.isReady));
 		URRace race = new URRace();
 		for (int i = 0; i < 12; i++) {
