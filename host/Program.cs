@@ -25,31 +25,27 @@ public static class Program {
 		Stopwatch clock = Stopwatch.StartNew();
 		double waitUntil = 0, lastPrint = -1;
 		string shown = "", shownState = "";
-		while (!Host.Ended) {
-			string command;
-			if (clock.Elapsed.TotalSeconds >= waitUntil && !Host.InputPending && commands.TryTake(out command)) {
-				waitUntil = clock.Elapsed.TotalSeconds + Run(command);
-			}
-			if (commands.IsCompleted && clock.Elapsed.TotalSeconds >= waitUntil && !Host.InputPending) {
-				Host.Quit();
-				break;
-			}
-			double start = clock.Elapsed.TotalSeconds;
-			Host.Frame();
-			string state = URStateManager.instance().top().GetType().Name;
+		bool framed = false;
+		Host.RunUntil(() => {
+			double now = clock.Elapsed.TotalSeconds;
 			string screen = Host.ScreenText();
-			bool due = start - lastPrint >= 0.25 || state != shownState || Host.Ended;
-			if (screen != shown && due) {
+			string state = framed ? URStateManager.instance().top().GetType().Name : "";
+			if (framed && screen != shown && (now - lastPrint >= 0.25 || state != shownState || Host.Ended)) {
 				Console.WriteLine("== " + state + "\n" + screen);
 				shown = screen;
 				shownState = state;
-				lastPrint = start;
+				lastPrint = now;
 			}
-			int rest = (int)((start + 1 / 60.0 - clock.Elapsed.TotalSeconds) * 1000);
-			if (rest > 0) {
-				Thread.Sleep(rest);
+			string command;
+			bool ready = !Host.Ended && now >= waitUntil && !Host.InputPending;
+			if (ready && commands.TryTake(out command)) {
+				waitUntil = now + Run(command);
+			} else if (ready && commands.IsCompleted) {
+				Host.Quit();
 			}
-		}
+			framed = true;
+			return Host.Ended;
+		}, float.MaxValue);
 		return 0;
 	}
 
