@@ -37,7 +37,7 @@ public static class Program {
 				lastPrint = now;
 			}
 			string command;
-			bool ready = !Host.Ended && now >= waitUntil && !Host.InputPending;
+			bool ready = framed && !Host.Ended && now >= waitUntil && !Host.InputPending;
 			if (ready && commands.TryTake(out command)) {
 				waitUntil = now + Run(command);
 			} else if (ready && commands.IsCompleted) {
