@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Concurrent;
-using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -13,13 +11,11 @@ using UnityEngine;
 /// Both end when standard input ends.
 /// </summary>
 public static class Example {
-	static readonly BlockingCollection<string> lines = new BlockingCollection<string>();
-
 	public static int Main(string[] args) {
 		if (args.Length >= 3 && args[0] == "wiring") {
 			Wiring(args[1], int.Parse(args[2]));
 		} else if (args.Length >= 2 && args[0] == "visutest") {
-			VisuTestScene(args[1], args.Length > 2 ? Number(args[2]) : 1);
+			VisuTestScene(args[1], args.Length > 2 ? Program.Number(args[2]) : 1);
 		} else {
 			Console.Error.WriteLine("usage: Example.exe wiring PORT NUMSENSORS | visutest SONG [SPEED]");
 			return 1;
@@ -27,22 +23,12 @@ public static class Example {
 		return 0;
 	}
 
-	static void ReadInput() {
-		new Thread(() => {
-			string line;
-			while ((line = Console.In.ReadLine()) != null) {
-				lines.Add(line);
-			}
-			lines.CompleteAdding();
-		}) { IsBackground = true }.Start();
-	}
-
 	static void Wiring(string portName, int numSensors) {
 		WiringReader reader = new WiringReader { portName = portName, numSensors = numSensors };
 		reader.Start();
-		ReadInput();
+		Program.ReadCommands();
 		string shown = "";
-		while (!lines.IsCompleted) {
+		while (!Program.commands.IsCompleted) {
 			string state = reader.IsRunning + ": " + string.Join(", ", reader.intValues);
 			if (state != shown) {
 				Console.WriteLine(state);
@@ -63,19 +49,14 @@ public static class Example {
 		VisuTest visu = screen.AddComponent<VisuTest>();
 		visu.path = song;
 		screen.AddComponent<WASDControl>()._speed = speed;
-		ReadInput();
+		Program.ReadCommands();
 
 		float lastPrint = 0;
 		int lastPosition = 0;
 		Host.RunUntil(() => {
 			string line;
-			while (lines.TryTake(out line)) {
-				string[] words = line.Trim().Split(' ');
-				if (words.Length == 3 && words[0] == "axis") {
-					Host.Axis(words[1], Number(words[2]));
-				} else if (line.Trim() != "") {
-					Console.Error.WriteLine("unknown command: " + line);
-				}
+			while (Program.commands.TryTake(out line)) {
+				Program.Run(line);
 			}
 			Texture2D tex = (Texture2D)screen.renderer.sharedMaterial.mainTexture;
 			if (tex != null && Time.time - lastPrint >= 0.5f) {
@@ -87,7 +68,7 @@ public static class Example {
 			int position = AudioPlayer.Instance.GetPosition();
 			bool ended = position < lastPosition;
 			lastPosition = position;
-			return ended || lines.IsCompleted;
+			return ended || Program.commands.IsCompleted;
 		}, float.MaxValue);
 		Host.Quit();
 	}
@@ -96,9 +77,5 @@ public static class Example {
 	static int Height(Texture2D tex, int bands, int b) {
 		int width = (tex.width + bands - 1) / bands, x = (bands - 1 - b) * width;
 		return Enumerable.Range(0, tex.height).Count(y => tex.GetPixel(x, y).a > 0);
-	}
-
-	static float Number(string s) {
-		return float.Parse(s, CultureInfo.InvariantCulture);
 	}
 }

@@ -10,17 +10,11 @@ using UnityEngine;
 /// standard input and prints the screen whenever what is drawn changes. End of input quits.
 /// </summary>
 public static class Program {
-	static readonly BlockingCollection<string> commands = new BlockingCollection<string>();
+	public static readonly BlockingCollection<string> commands = new BlockingCollection<string>();
 
 	public static int Main(string[] args) {
 		GameScene.Build(args.Length == 2 && args[0] == "--web" ? args[1] : null);
-		new Thread(() => {
-			string line;
-			while ((line = Console.In.ReadLine()) != null) {
-				commands.Add(line);
-			}
-			commands.CompleteAdding();
-		}) { IsBackground = true }.Start();
+		ReadCommands();
 
 		Stopwatch clock = Stopwatch.StartNew();
 		double waitUntil = 0, lastPrint = -1;
@@ -49,8 +43,19 @@ public static class Program {
 		return 0;
 	}
 
+	/// <summary>Adds each line of standard input to commands, on a thread; commands is completed when input ends.</summary>
+	public static void ReadCommands() {
+		new Thread(() => {
+			string line;
+			while ((line = Console.In.ReadLine()) != null) {
+				commands.Add(line);
+			}
+			commands.CompleteAdding();
+		}) { IsBackground = true }.Start();
+	}
+
 	/// <summary>Queues one command; returns the seconds to wait before the next.</summary>
-	static double Run(string line) {
+	public static double Run(string line) {
 		string[] words = line.Trim().Split(new char[] { ' ' }, 2);
 		string rest = words.Length > 1 ? words[1] : "";
 		int last = rest.LastIndexOf(' ');
@@ -85,7 +90,7 @@ public static class Program {
 		return 0;
 	}
 
-	static float Number(string s) {
+	public static float Number(string s) {
 		return float.Parse(s, CultureInfo.InvariantCulture);
 	}
 }
