@@ -96,6 +96,7 @@ public sealed class AudioAnalyzer
 		Debug.Log ("Start analyzing... : " + fileName);
 		_fileName = fileName;
 		_threshold = threshold;
+		isReady = false;
 		isRunning = true;
 		if (beatIndices!=null) {
 			beatIndices.Clear();
@@ -216,6 +217,7 @@ public sealed class AudioAnalyzer
 			System.IO.FileStream fs = new System.IO.FileStream (filename, System.IO.FileMode.Open);
 			reader = new System.IO.BinaryReader (fs);
 			ProcessAnalysisFile (reader);
+			reader.Close ();
 		}
 	}
 

@@ -20,7 +20,7 @@ class CStack
 	public URStateBasic pop()
 	{
 		URStateBasic tmp = (URStateBasic)_stack[_stack.Count-1];
-		_stack.Remove(tmp);
+		_stack.RemoveAt(_stack.Count-1);
 		return tmp;
 	}
 

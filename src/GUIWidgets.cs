@@ -109,9 +109,7 @@ public class GUIWidgets {
 			Rect vVal = new Rect(x, y + 50, sliderWidth -20, 30);
 			GUI.Label(vVal, string.Format("{0:F0}", curVal));
 	      	Rect slideR = new Rect(x + 10, y + 40, sliderWidth -20, 20);
-			// The slider result is truncated, not rounded, so maxVal is only reached when the
-			// thumb is at the very end.
-			return (int)GUI.HorizontalSlider(slideR, (float)curVal, (float)minVal, (float)maxVal);
+			return Mathf.RoundToInt(GUI.HorizontalSlider(slideR, (float)curVal, (float)minVal, (float)maxVal));
 		}
 
 		/// <summary>
@@ -127,9 +125,8 @@ public class GUIWidgets {
 			int additional = 0;
 			if(args.Length > itemsPerLine_)
 			{
-				// Rows are computed as quotient plus remainder, not a ceiling. Example: 7 items, 3
-				// per line gives 2+1=3; 8 items gives 2+2=4 rows for 3 lines of content.
-				additional = (args.Length/itemsPerLine_ + args.Length%itemsPerLine_);
+				// One row per started line: 7 or 8 items, 3 per line, give 3 rows.
+				additional = (args.Length + itemsPerLine_ - 1) / itemsPerLine_;
 			}
 			else
 			{

@@ -410,17 +410,18 @@ sealed class TrackGenerator : MonoBehaviour
 		if (_segments != null) {
 			_segments.Clear ();
 			
-			// Borders and decals are removed in pairs from the end, so this assumes decals holds
-			// at least as many entries as borders, which only holds after CreateDecalMeshes has
-			// run.
+			// Borders and decals are removed in pairs from the end; CreateDecalMeshes may not have
+			// run or finished yet, so there can be fewer decals than borders, or none.
 			while(borders.Count > 0){
 				TrackBorder tb = (TrackBorder)borders[borders.Count - 1];
-				TrackDecalMesh tdm = (TrackDecalMesh)decals[decals.Count - 1];
-				tdm.Clear();
+				if(decals != null && decals.Count > 0){
+					TrackDecalMesh tdm = (TrackDecalMesh)decals[decals.Count - 1];
+					tdm.Clear();
+					decals.RemoveAt(decals.Count - 1);
+				}
 				tb.Clear();
 				
 				borders.RemoveAt(borders.Count - 1);
-				decals.RemoveAt(decals.Count - 1);
 			}
 			
 			while(_meshes.Count > 0){

@@ -379,10 +379,11 @@ public class TrackSegment {
 		
 		Vector3 A;
 		
-		if(line_ < (_numVQuads + 1)) {
+		if(line_ < _numVQuads) {
 			A = _verts[line_ * (_numHQuads+1) + _numHQuads/2 + _numHQuads + 1];
 		} else {
-			A = _verts[line_ * (_numHQuads+1) + _numHQuads/2 - _numHQuads + 1];
+			// The last row has none ahead, so the step from the row before is carried past it.
+			A = left * 2 - _verts[line_ * (_numHQuads+1) + _numHQuads/2 - _numHQuads - 1];
 		}
 		Plane p = new Plane(left, A, right);
 		return p.normal;

@@ -194,8 +194,8 @@ public class URGameMode
 		borders = new float[URConfig.instance().num_lanes-1];
 		for(int i=0; i < sums.Length && counter < borders.Length; ++i)
 		{
-			// With fewer beats than lanes the divisor is 0 and the modulo throws.
-			if(i > 0 && i%(sums.Length / URConfig.instance().num_lanes) == 0)
+			// With fewer beats than lanes every beat after the first is a border.
+			if(i > 0 && i%Mathf.Max(1, sums.Length / URConfig.instance().num_lanes) == 0)
 			{
 				borders[counter++] = sums[i];
 			}

@@ -82,7 +82,7 @@ public class URStateFileSelection : URStateBasic
 		Thread.Sleep(10);
 		
 		// KEYBOARD INPUT FOR FOLDER SEARCHING
-		if(keyBuffer != "")
+		if(keyBuffer != "" && Event.current.type == EventType.Repaint)
 			keyboardTimer += Time.deltaTime;
 		if(keyboardTimer >= keyboardTimeout)
 			ResetKeyboardBuffer();		
@@ -284,10 +284,10 @@ public class URStateFileSelection : URStateBasic
 			// Scrolls to the first folder whose name starts with the prefix, ignoring case.
 			if(dir.Length >= str_.Length && dir.Substring(0,str_.Length).ToLower() == str_)
 			{
-				GUI.skin = GUISkins.instance().defaultMediumSkin;
+				// Rows are measured as the folder grid measures them.
+				GUI.skin = GUISkins.instance().defaultSmallSkin;
 				float height = GUI.skin.button.CalcSize(new GUIContent("Wyg")).y;
-				// Scroll offset uses a 1.1 row factor, while the grid itself uses 1.2.
-				dirScroll.y = (i*height*1.1f);
+				dirScroll.y = (i*height*1.2f);
 				break;
 			}
 		}
@@ -334,6 +334,8 @@ public class URStateFileSelection : URStateBasic
 		try
 		{
 			di = new DirectoryInfo(URConfig.instance().path);
+			// Lists once here, so that a folder that can't be listed falls back below.
+			di.GetDirectories();
 		}
 		catch (Exception)
 		{

@@ -59,10 +59,12 @@ public class URStateMainMenu : URStateBasic
 			{
 				string[] p = inputParams[i].Split(subDelimChars); //split params to name and value
 				// A parameter with no '=' gives a one-element array, so the value p[1] is only
-				// read for "songfile".
+				// read for "songfile", and only when it is there.
 				switch (p[0])
 				{
 					case "songfile":
+						if (p.Length < 2)
+							break;
 						// For "songfile=dir/song.ogg" this yields "dir" and "song.ogg", which Play
 						// stores in the config path and file.
 						serverAddress = Path.GetDirectoryName(p[1]);

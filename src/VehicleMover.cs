@@ -92,8 +92,8 @@ public class VehicleMover : MonoBehaviour
 		if (ap.IsPlaying()) {
 			transform.position = TrackGenerator.instance ().getPosAt (pos, xPos) + height * normal;
 		} else {
-			// Outside playback, only the track's x is added to the current position.
-			transform.position = transform.position + new Vector3 (TrackGenerator.instance ().getPosAt (pos, xPos).x, 0, 0);
+			// Outside playback, only the track's x is taken over.
+			transform.position = new Vector3 (TrackGenerator.instance ().getPosAt (pos, xPos).x, transform.position.y, transform.position.z);
 		}
 		
 		Quaternion rotation = Quaternion.LookRotation (TrackGenerator.instance().getForwardAt(pos,xPos),normal);

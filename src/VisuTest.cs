@@ -44,6 +44,8 @@ public class VisuTest : MonoBehaviour
 					}
 				}
 				
+				// A silent band stays at 0.
+				if (max == 0) continue;
 				for (int j = 0; j < spectrum[i].Length; j++)
 				{
 					spectrum[i][j] /= max;
@@ -54,6 +56,8 @@ public class VisuTest : MonoBehaviour
 		if(AudioPlayer.Instance.IsReady && !AudioPlayer.Instance.IsPlaying()) AudioPlayer.Instance.Play();		
 		if(AudioPlayer.Instance.IsReady && AudioPlayer.Instance.IsPlaying()){
 			int pos = AudioPlayer.Instance.GetBufferPosition();
+			// Nothing to draw once playback passes the analysed data.
+			if(pos >= spectrum[0].Length) return;
 			
 			// Sized by colors, so the spectrum may not have more bands than there are colors.
 			int[] values  =new int[colors.Length];

@@ -66,7 +66,6 @@ public class VisuTrackBorder : MonoBehaviour
 		
 		for (int i = 0; i < spectrum.Length; i++)
 		{
-			// A band of all zeros leaves max 0 and its values become NaN.
 			float max = 0; // Maxvalue will be the highest point in the array
 			for (int j = 0; j < spectrum[i].Length; j++)
 			{
@@ -76,6 +75,8 @@ public class VisuTrackBorder : MonoBehaviour
 				}
 			}
 			
+			// A band of all zeros stays at 0.
+			if (max == 0) continue;
 			for (int j = 0; j < spectrum[i].Length; j++)
 			{
 				// Scales each band so its peak is 1.

@@ -33,10 +33,12 @@ public class WWWLoader : MonoBehaviour {
 	}	
 	//---------	
 	IEnumerator LoadRoutine(string url){
-		// Each Load overwrites download, so Download reflects only the most recent request.
-		download = new WWW(url);
-		yield return download;
+		// Each Load overwrites download, so Download reflects only the most recent request; the
+		// finished event reports this one's own.
+		WWW www = new WWW(url);
+		download = www;
+		yield return www;
 		
-		this.FireFinishedLoading(download);
+		this.FireFinishedLoading(www);
 	}
 }

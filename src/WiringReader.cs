@@ -124,12 +124,10 @@ public class WiringReader
 
                         // Input is comma-separated integers; each comma commits one value and
                         // moves to the next sensor slot, wrapping after numSensors. A newline just
-                        // clears the pending text.
+                        // clears the pending text; a '\r' before it is blank space to int.Parse.
                         while (true)
                         {
-                            // Comparing one char with Environment.NewLine only matches where the
-                            // newline is a single character.
-                            if (response != ',' && response.ToString() != Environment.NewLine)
+                            if (response != ',' && response != '\n')
                             {
                                 curr += response;
                             }
@@ -137,9 +135,8 @@ public class WiringReader
                             {
                                 if (response == ',' && curr != "")
                                 {
-                                    // A parse error leaves the inner loop, which the outer catch
-                                    // swallows and restarts reading after a 10 ms pause, keeping i
-                                    // and the partial text.
+                                    // A parse error leaves the inner loop; the catch below drops
+                                    // the bad text and moves on to the next slot.
                                     intValues[i] = int.Parse(curr);
 
                                     i = (i + 1) % numSensors;
@@ -149,7 +146,12 @@ public class WiringReader
                             response = (char)port.ReadByte();
                         }
                     }
-                    catch (Exception) { }
+                    catch (TimeoutException) { }
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
+                    {
+                        curr = "";
+                        i = (i + 1) % numSensors;
+                    }
 
                     Thread.Sleep(10);
                 }
@@ -157,6 +159,8 @@ public class WiringReader
         }
         catch (Exception e)
         {
+            // A lost port ends the reading here.
+            isRunning = false;
             Debug.Log(e);
         }
     }

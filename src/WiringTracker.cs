@@ -87,12 +87,13 @@ public class WiringTracker : MonoBehaviour
 		}
 		finally {
 			isRunning = false;
-			// Called on this thread itself, so Abort ends the thread it runs in.
+			// Closing here means Run cannot be called again without a new socket.
+			socket.Close ();
+			// Called on this thread itself, so Abort ends the thread it runs in; the socket is
+			// closed before it.
 			if (fred != null && fred.IsAlive) {
 				fred.Abort ();
 			}
-			// Closing here means Run cannot be called again without a new socket.
-			socket.Close ();
 		}		
 	}	
 }

@@ -288,13 +288,12 @@ internal sealed class URConfig
 				case "Hold Speed":
 					game_mode = GameMode.hold_speed;
 					break;
-				// Unknown strings fall back to points, while the default constant is catch_all.
 				default:
-					game_mode = GameMode.points;
+					game_mode = default_game_mode;
 					break;
 			}
 		} else {
-			game_mode = GameMode.points;
+			game_mode = default_game_mode;
 		}
 
 		if(PlayerPrefs.HasKey("path")) {

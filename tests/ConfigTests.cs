@@ -14,7 +14,7 @@ public class ConfigTests {
 		Assert.Equal(0, c.car_index);
 		Assert.Equal(1, c.difficulty_index);
 		Assert.Equal(5, c.resolution_index);
-		Assert.Equal(URConfig.GameMode.points, c.game_mode);
+		Assert.Equal(URConfig.GameMode.catch_all, c.game_mode);
 		Assert.Equal(99, c.quality_level);
 		Assert.Equal(8f, c.concave);
 

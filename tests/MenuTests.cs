@@ -25,8 +25,6 @@ public class MenuTests {
 		TrackGenerator track = TrackGenerator.instance();
 		track.StartCoroutine(track.Generate(AudioAnalyzer.Instance.numOfSegments, 12, 86, 2, 1.5f));
 		TestGame.Until(() => track.isReady);
-		track.StartCoroutine(track.CreateDecalMeshes());
-		Host.RunFor(0.2f);
 		AudioPlayer.Instance.Load(song);
 		AudioPlayer.Instance.Play();
 
@@ -41,6 +39,18 @@ public class MenuTests {
 
 		TestGame.Start(saved);
 		Assert.True(TestGame.Shows("grid Catch All | [Points] | Hold Speed"));
+	}
+
+	[Fact]
+	public void PoppingAStatePushedTwiceTakesItsTopEntry() {
+		TestGame.Start();
+		URStateManager states = URStateManager.instance();
+		URStateBasic menu = states.top();
+		URStateBasic settings = GameObject.Find("URMain").AddComponent<URStateSettings>();
+		states.pushState(settings);
+		states.pushState(menu);
+		Assert.Same(menu, states.popState());
+		Assert.Same(settings, states.top());
 	}
 
 	[Fact]

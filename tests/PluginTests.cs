@@ -23,6 +23,11 @@ public class PluginTests {
 		Assert.True(a.Spectrum[1][43] > a.Spectrum[1][30]);
 		Assert.True(a.GetPanAt(0) > 0.5f);
 		Assert.Equal(1f, a.GetStatus().percentage);
+
+		a.Analyze(TestGame.WriteSong("next.wav", 10, 0), 0.5f);
+		Assert.False(a.isReady);
+		Assert.True(TestGame.Until(() => a.isReady, 10));
+		Assert.Equal(862, a.lengthInBuffers);
 	}
 
 	[Fact]
@@ -38,6 +43,8 @@ public class PluginTests {
 		Assert.True(System.IO.File.Exists(song + ".anal"));
 
 		Analyze(song);
+		using (new System.IO.FileStream(song + ".anal", System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None)) {
+		}
 		Assert.InRange(beats.Length, 3, 5);
 		Assert.Equal(beats, a.getBeatIndices().Cast<int>().ToArray());
 		Assert.Equal(traffic, Enumerable.Range(0, a.numOfSegments).Select(a.GetBeatTrafficAt).ToArray());

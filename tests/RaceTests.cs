@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -93,10 +94,19 @@ public class RaceTests {
 	[Fact]
 	public void SteeringCameraHeightAndPause() {
 		StartRace("Catch All");
-		Assert.True(TestGame.Until(() => TestGame.Top == "URStateIngame", 5));
 		VehicleMover mover = Ingame.car.GetComponent<VehicleMover>();
 		Host.Axis("Horizontal", 1);
 		Host.RunFor(0.3f);
+		// Steered in the pre-roll, the mover takes the track's x over each time it runs, in
+		// whichever order with the pre-roll's glide.
+		Transform car = mover.transform;
+		MethodInfo update = typeof(VehicleMover).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic);
+		update.Invoke(mover, null);
+		float x = car.position.x;
+		update.Invoke(mover, null);
+		Assert.InRange(car.position.x - x, -0.5f, 0.5f);
+		Assert.InRange(x - TrackGenerator.instance().getPosAt(mover.pos, mover.xPos).x, -1.5f, 1.5f);
+		Assert.True(TestGame.Until(() => TestGame.Top == "URStateIngame", 5));
 		Assert.True(mover.xPos > 0.7f);
 		Host.Axis("Horizontal", 0);
 		Host.Axis("Mouse X", -1);

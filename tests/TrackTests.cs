@@ -38,6 +38,9 @@ public class TrackTests {
 		for (int s = 1; s < 3; s++) {
 			Vector3[] before = track.GetSegment(s - 1)._verts, after = track.GetSegment(s)._verts;
 			Assert.Equal(before.Skip(86 * 13).ToArray(), after.Take(13).ToArray());
+			// A segment's last row is the next one's first.
+			Assert.True(Vector3.Distance(track.GetSegment(s - 1).getNormalAt(86), track.GetSegment(s).getNormalAt(0)) < 1e-3f);
+			Assert.True(Vector3.Distance(track.GetSegment(s - 1).getForwardAt(86), track.GetSegment(s).getForwardAt(0)) < 1e-3f);
 		}
 		Assert.NotEqual(0, track.GetLastPosInTrack().x, 1);
 		for (int s = 0; s < 3; s++) {

@@ -108,6 +108,22 @@ public class WebTests {
 	}
 
 	[Fact]
+	public void EachDownloadReportsItsOwnRequest() {
+		using (Server server = new Server(null)) {
+			TestGame.Start();
+			server.Root = TestGame.Folder;
+			server.Held = "/second.anal";
+			File.WriteAllText(Path.Combine(TestGame.Folder, "first.anal"), "first");
+			WWW finished = null;
+			WWWLoader.Instance.OnFinishedLoading += (sender, e) => finished = e.www;
+			WWWLoader.Instance.Load(server.Address + "first.anal");
+			WWWLoader.Instance.Load(server.Address + "second.anal");
+			Assert.True(TestGame.Until(() => finished != null, 5));
+			Assert.Equal("first", finished.data);
+		}
+	}
+
+	[Fact]
 	public void SongArrivingLatePlaysFromTheStart() {
 		using (Server server = new Server(null)) {
 			TestGame.Start("", server.Address + "page.html");
