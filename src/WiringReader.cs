@@ -127,6 +127,9 @@ public class WiringReader
                         // clears the pending text; a '\r' before it is blank space to int.Parse.
                         while (true)
                         {
+                            // ReadByte gives -1, read here as '\uffff', once the device is gone.
+                            if (response == '\uffff')
+                                throw new System.IO.EndOfStreamException("port closed");
                             if (response != ',' && response != '\n')
                             {
                                 curr += response;
