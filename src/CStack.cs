@@ -42,8 +42,7 @@ class CStack
 	
 	public bool empty()
 	{
-		// Returns true when items exist, not when the stack is empty.
-		return _stack.Count > 0;
+		return _stack.Count == 0;
 	}
 	
 	public int height()

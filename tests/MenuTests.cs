@@ -51,6 +51,7 @@ public class MenuTests {
 		states.pushState(menu);
 		Assert.Same(menu, states.popState());
 		Assert.Same(settings, states.top());
+		Assert.False(states.empty());
 	}
 
 	[Fact]
