@@ -5,7 +5,6 @@ using Xunit;
 public class PluginTests {
 	static AudioAnalyzer Analyze(string song) {
 		AudioAnalyzer a = AudioAnalyzer.Instance;
-		a.isReady = false;
 		a.Analyze(song, 0.5f);
 		Assert.True(TestGame.Until(() => a.isReady, 10));
 		return a;
