@@ -22,12 +22,12 @@ public class URCatchAll : URGameMode
 		base.notifyHit(type_);
 		switch(type_)
 		{
-		case 0: //green
+		case Obstacle.GREEN:
 			stats.greenHits++;
 			stats.points+= 5*pointsFactor;
 			Dynamic3DText.Create("+ "+(5*pointsFactor),1f, Dynamic3DText.GREEN);
 			break;
-		case 1: //blue
+		case Obstacle.BLUE:
 			stats.blueHits++;
 			stats.points+=15*pointsFactor;
 			Dynamic3DText.Create("+ "+(15*pointsFactor), 2f, Dynamic3DText.BLUE);

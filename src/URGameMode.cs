@@ -110,8 +110,8 @@ public class URGameMode
 
 	public virtual void notifyMiss(int type_)
 	{	
-		// A miss of type 2 keeps the streak; any other type resets it to 1.
-		if(type_!=2)
+		// A missed red block keeps the streak; any other type resets it to 1.
+		if(type_!=Obstacle.RED)
 		{
 		hitsInARow = 0;
 		pointsFactor = 1;

@@ -66,13 +66,13 @@ public class URHoldSpeed : URGameMode
 		}
 		switch(type_)
 		{
-		case 0: //green
+		case Obstacle.GREEN:
 			stats.greenHits++;
 			stats.points+= 5*pointsFactor;
 			Dynamic3DText.Create("+ "+(5*pointsFactor),1f, Dynamic3DText.GREEN);
 			s.pitch+=0.02f;
 			break;
-		case 1: //blue
+		case Obstacle.BLUE:
 			stats.blueHits++;
 			stats.points+=15*pointsFactor;
 			Dynamic3DText.Create("+ "+(15*pointsFactor),2f, Dynamic3DText.BLUE);
@@ -103,12 +103,12 @@ public class URHoldSpeed : URGameMode
 		// Only misses past the spare lives cost points; they may push the score below zero.
 		switch(type_)
 		{
-		case 0:
+		case Obstacle.GREEN:
 			stats.points-=5;
 			mainSong.pitch-=0.02f;
 			Dynamic3DText.Create("- 5",1f, Dynamic3DText.RED);
 			break;
-		case 1:
+		case Obstacle.BLUE:
 			stats.points-=15;
 			mainSong.pitch-=0.05f;
 			Dynamic3DText.Create("- 15",2f, Dynamic3DText.RED);

@@ -199,8 +199,8 @@ public class URStateIngame : URStateBasic
 	
 	public override void notifyHit(int type_)
 	{
-		// Hit type 2 also turns on camera motion blur; every hit is passed on to the game mode.
-		if(type_ == 2)
+		// A red hit also turns on camera motion blur; every hit is passed on to the game mode.
+		if(type_ == Obstacle.RED)
 		{
 			GameObject mcGameObject = GameObject.Find("Main Camera");
 			MotionBlur motionblur = mcGameObject.GetComponent<MotionBlur>();
