@@ -24,7 +24,7 @@ public sealed class AudioAnalyzer
 	private float[,] derived;
 	private float[][] spectrum;
 	private static readonly int SAMPLERATE = 44100;
-	private static readonly int AUDIOBUFFER_SIZE = 512;
+	public static readonly int AUDIOBUFFER_SIZE = 512;
 	/// <summary>
 	/// 44100 / 512 = 86 by integer division, so a segment is 86 buffers, close to one second of
 	/// audio.
@@ -358,9 +358,8 @@ public sealed class AudioAnalyzer
 		beatTraffic = new float[numOfSegments];
 		for (int j=0; j<numOfSegments; j++) {
 			beatTraffic [j] = 0;
-			int numOfSamplesPerSegment = SAMPLERATE / AUDIOBUFFER_SIZE;
-			int pos = j * numOfSamplesPerSegment;
-			while (pos < (j + 1) * numOfSamplesPerSegment && pos < lengthInBuffers) {
+			int pos = j * numOfLinesInSegment;
+			while (pos < (j + 1) * numOfLinesInSegment && pos < lengthInBuffers) {
 				beatTraffic [j] += beats [pos++] > 0 ? 1 : 0;
 			}
 		}

@@ -159,13 +159,12 @@ public class AudioPlayer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// 512 matches the analysis buffer size, so the result indexes the analyzer arrays; sample
+	/// Counted in analysis buffers, so the result indexes the analyzer arrays; sample
 	/// 44100 gives buffer 86.
 	/// </summary>
 	public int GetBufferPosition ()
 	{
-		int pos = GetPosition ();
-		return (pos / 512);
+		return GetPosition () / AudioAnalyzer.AUDIOBUFFER_SIZE;
 	}
 
 	public int GetLengthInBuffers ()

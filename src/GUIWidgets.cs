@@ -230,7 +230,7 @@ public class GUIWidgets {
 			GUI.DrawTexture(r, pBack, ScaleMode.ScaleAndCrop);
 			
 			Rect g = r; 
-			g.width = progress*512;
+			g.width = progress*progressBarWidth;
 			GUI.BeginGroup(g); 
 		    Rect s = new Rect(0, 0, r.width, r.height); 
 		    GUI.DrawTexture(s, pFore);

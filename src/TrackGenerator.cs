@@ -213,10 +213,10 @@ sealed class TrackGenerator : MonoBehaviour
 
 	public void GenerateMesh (TrackSegment ts_)
 	{
-		TrackSegmentMesh tsm1 = new TrackSegmentMesh (ts_, 0);
+		TrackSegmentMesh tsm1 = new TrackSegmentMesh (ts_, TrackSegmentMesh.TOP);
 		tsm1.tsm.transform.parent = _group.transform;
 		
-		TrackSegmentMesh tsm2 = new TrackSegmentMesh (ts_, 1);
+		TrackSegmentMesh tsm2 = new TrackSegmentMesh (ts_, TrackSegmentMesh.BOTTOM);
 		tsm2.tsm.transform.parent = _group.transform;
 		
 		_meshes.Add (tsm1);
@@ -272,13 +272,13 @@ sealed class TrackGenerator : MonoBehaviour
 			progress = i / (float)_numSegments;
 			currentSegmentIndex = i;
 			
-			float deltaYAngle = AudioAnalyzer.Instance.GetPanAt (i) * (URConfig.instance().curve / 100f);
+			float deltaYAngle = AudioAnalyzer.Instance.GetPanAt (i) * (URConfig.instance().curve / URConfig.curve_scale);
 			
 			float deltaSlope = AudioAnalyzer.Instance.GetBeatTrafficAt (i);
 			// Maps beat traffic so that 0.25 gives no slope; for example 0 gives -0.5 and 1 gives
 			// 1.5, before scaling by the configured percentage.
 			deltaSlope = deltaSlope * 2 - 0.5f;
-			deltaSlope *= URConfig.instance().slope / 100f;
+			deltaSlope *= URConfig.instance().slope / URConfig.slope_scale;
 			
 			float deltaTilt = -URConfig.instance().concave;
 			

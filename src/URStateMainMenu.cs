@@ -210,6 +210,6 @@ public class URStateMainMenu : URStateBasic
 
 		Rect labelPos = new Rect(Screen.width - (buttonHeight), Screen.height - 30, 55, 25);
 
-		GUI.Label(labelPos, "v. 1.0.1");
+		GUI.Label(labelPos, Globals.VERSION_STRING);
 	}
 }

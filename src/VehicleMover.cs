@@ -84,9 +84,9 @@ public class VehicleMover : MonoBehaviour
 		
 		
 		pos = ap.GetPosition ();
-		// Sample position divided by 512 gives the buffer index used by the track, as in
+		// Sample position divided by the buffer size gives the buffer index used by the track, as in
 		// AudioPlayer.GetBufferPosition.
-		pos = pos / 512;
+		pos = pos / AudioAnalyzer.AUDIOBUFFER_SIZE;
 
 		Vector3 normal = TrackGenerator.instance().getNormalAt(pos,xPos);
 		if (ap.IsPlaying()) {
