@@ -54,7 +54,7 @@ public sealed class AudioAnalyzer
 	static extern void analyze(float threshold, string fileName, bool useAnalysisFile);
 	
 	[DllImport ("AudioAnalyzerPlugin")]
-	static extern int getBeatsArray(out IntPtr pBeats);
+	static extern int getBeatsArray(out IntPtr pArray);
 	[DllImport ("AudioAnalyzerPlugin")]
 	static extern int getPanSlopeArray(out IntPtr pPan);
 	[DllImport ("AudioAnalyzerPlugin")]
@@ -164,25 +164,25 @@ public sealed class AudioAnalyzer
 		Debug.Log ("Filename: " + _fileName);
 		analyze (_threshold, _fileName, useAnalysisFile);
 		Debug.Log ("get data");
-		IntPtr pBeats;
+		IntPtr pArray;
 		// Beats and spectrum have one entry per 512-sample buffer; traffic and pan have one per
 		// segment.
-		lengthInBuffers = getBeatsArray (out pBeats);
+		lengthInBuffers = getBeatsArray (out pArray);
 		beats = new float[lengthInBuffers];
-		Marshal.Copy (pBeats, beats, 0, lengthInBuffers);
-		numOfSegments = getBeatTrafficArray (out pBeats);
+		Marshal.Copy (pArray, beats, 0, lengthInBuffers);
+		numOfSegments = getBeatTrafficArray (out pArray);
 		beatTraffic = new float[numOfSegments];
-		Marshal.Copy (pBeats, beatTraffic, 0, numOfSegments);
-		getPanSlopeArray (out pBeats);
+		Marshal.Copy (pArray, beatTraffic, 0, numOfSegments);
+		getPanSlopeArray (out pArray);
 		pan = new float[numOfSegments];
-		Marshal.Copy (pBeats, pan, 0, numOfSegments);
+		Marshal.Copy (pArray, pan, 0, numOfSegments);
 		// The plugin returns an array of numOfFreqBands pointers, each to lengthInBuffers floats.
-		numOfFreqBands = getSpectrum (out pBeats);
-		Debug.Log ("spectrum pointer: " + pBeats);
+		numOfFreqBands = getSpectrum (out pArray);
+		Debug.Log ("spectrum pointer: " + pArray);
 		
 		spectrum = new float[numOfFreqBands][];
 		IntPtr[] spectrumPointer = new IntPtr[numOfFreqBands];
-		Marshal.Copy (pBeats, spectrumPointer, 0, numOfFreqBands);
+		Marshal.Copy (pArray, spectrumPointer, 0, numOfFreqBands);
 		for (int i=0; i<spectrumPointer.Length; i++) {
 			spectrum[i] = new float[lengthInBuffers];
 			Marshal.Copy (spectrumPointer[i], spectrum[i], 0, lengthInBuffers);

@@ -113,8 +113,8 @@ public class TrackBorder
 			Quaternion quatAngleRight = Quaternion.AngleAxis(angleStep*point, forward);
 			// The right ring starts from -baseLine, which mirrors the left one, so both tubes
 			// touch the track at their first point.
-			voffsetDirLeft = quatAngleRight*-baseLine;
-			Vector3 pointPosRight = borderCenterRight + voffsetDirLeft*borderRadius;
+			Vector3 voffsetDirRight = quatAngleRight*-baseLine;
+			Vector3 pointPosRight = borderCenterRight + voffsetDirRight*borderRadius;
 			borderVertsRight[quadStartIndex+point] = pointPosRight;
 		}	
 	}

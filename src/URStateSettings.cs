@@ -109,22 +109,22 @@ public class URStateSettings : URStateBasic
 		//shitty way of forcing the gui redraws when dragging left mouse button and still keeping fucking frame times
 		Thread.Sleep(10);
 
-		Rect windowRection = new Rect();
-		windowRection.width = 0.8f * Screen.width;
-		windowRection.height = 0.75f * Screen.height;
-		windowRection.y = 0.2f * Screen.height;
-		windowRection.x = (Screen.width / 2) - (windowRection.width / 2);
+		Rect layoutRect = new Rect();
+		layoutRect.width = 0.8f * Screen.width;
+		layoutRect.height = 0.75f * Screen.height;
+		layoutRect.y = 0.2f * Screen.height;
+		layoutRect.x = (Screen.width / 2) - (layoutRect.width / 2);
 		GUI.skin = GUISkins.instance().defaultSkin;
 		if (showResolutionDialog)
 		{
 			// Both dialogs share windowRect; only one is shown, since each button clears the other
 			// flag.
-			windowRect = GUI.Window(0, windowRection, ResolutionDialog, "");
+			windowRect = GUI.Window(0, layoutRect, ResolutionDialog, "");
 		}
 
 		if (showQualityDialog)
 		{
-			windowRect = GUI.Window(1, windowRection, QualityDialog, "");
+			windowRect = GUI.Window(1, layoutRect, QualityDialog, "");
 		}
 
 
@@ -136,15 +136,15 @@ public class URStateSettings : URStateBasic
 		GUI.DrawTexture(backgroundRectangle, backgroundTexture);
 
 		//difficulty settings
-		windowRection.y = 0.3f * Screen.height;
-		windowRection.width = 0.3f * Screen.width;
-		windowRection.height = 0.2f * Screen.height;
-		windowRection.x = (Screen.width / 2) - (windowRection.width / 2);
+		layoutRect.y = 0.3f * Screen.height;
+		layoutRect.width = 0.3f * Screen.width;
+		layoutRect.height = 0.2f * Screen.height;
+		layoutRect.x = (Screen.width / 2) - (layoutRect.width / 2);
 
 		float deltaY = (Screen.height * 0.02f);
 
 		GUI.skin = GUISkins.instance().defaultSkin;
-		URConfig.instance().difficulty_index = GUIWidgets.selectionGrid(windowRection, "Difficulty Presets", difficultyPresets, URConfig.instance().difficulty_index, 2);
+		URConfig.instance().difficulty_index = GUIWidgets.selectionGrid(layoutRect, "Difficulty Presets", difficultyPresets, URConfig.instance().difficulty_index, 2);
 
 		// Returning skips the rest of the menu for this GUI pass after applying a new preset.
 		if (GUI.changed)
@@ -155,37 +155,37 @@ public class URStateSettings : URStateBasic
 
 
 		//show dialogs
-		windowRection.y += windowRection.height + deltaY + 20;
-		windowRection.width = Screen.width - 20;
-		windowRection.height = 0.1f * Screen.height;
-		windowRection.x = 10;
+		layoutRect.y += layoutRect.height + deltaY + 20;
+		layoutRect.width = Screen.width - 20;
+		layoutRect.height = 0.1f * Screen.height;
+		layoutRect.x = 10;
 
-		GUI.Box(windowRection, "Display Settings");
+		GUI.Box(layoutRect, "Display Settings");
 		// Gap between the two dialog buttons, scaled by the box width.
-		float introDeltaY = 0.02f * windowRection.width;
+		float deltaX = 0.02f * layoutRect.width;
 
-		windowRection.x = (Screen.width / 6) - 2;
-		windowRection.y += windowRection.height + deltaY;
-		windowRection.height *= 1.5f;
-		windowRection.width = (Screen.width / 3);
-		if (GUI.Button(windowRection, "Set Resolution"))
+		layoutRect.x = (Screen.width / 6) - 2;
+		layoutRect.y += layoutRect.height + deltaY;
+		layoutRect.height *= 1.5f;
+		layoutRect.width = (Screen.width / 3);
+		if (GUI.Button(layoutRect, "Set Resolution"))
 		{
 			showResolutionDialog = true;
 			showQualityDialog = false;
 		}
 
-		windowRection.x += introDeltaY + windowRection.width;
-		if (GUI.Button(windowRection, "Set Quality Level"))
+		layoutRect.x += deltaX + layoutRect.width;
+		if (GUI.Button(layoutRect, "Set Quality Level"))
 		{
 			showQualityDialog = true;
 			showResolutionDialog = false;
 		}
 
-		windowRection.y += windowRection.height + deltaY;
+		layoutRect.y += layoutRect.height + deltaY;
 
-		windowRection.x = (Screen.width / 2) - (windowRection.width / 2);
+		layoutRect.x = (Screen.width / 2) - (layoutRect.width / 2);
 
-		if (GUI.Button(windowRection, "BACK"))
+		if (GUI.Button(layoutRect, "BACK"))
 		{
 			URStateManager.instance().removeTop();
 		}
@@ -209,7 +209,7 @@ public class URStateSettings : URStateBasic
 		resSelectionArea.width *= 0.85f;
 
 		// Three entries per row, plus one row for a remainder; 7 resolutions need 3 rows.
-		int colums = 1 + resolutions.Length / 3;
+		int rows = 1 + resolutions.Length / 3;
 
 		float deltaY = windowRect.height * 0.1f;
 		float deltaX = windowRect.width * 0.1f;
@@ -219,7 +219,7 @@ public class URStateSettings : URStateBasic
 		//create a smaller area within the selection window and provide scroll bars for that 
 		Rect resScrollWindow = resSelectionArea;
 		// Two button heights per row give the scrollable content height.
-		resSelectionArea.height = resScrollWindow.height = colums * rowSize * 2;
+		resSelectionArea.height = resScrollWindow.height = rows * rowSize * 2;
 		resScrollWindow.width *= 0.8f;
 
         GUIStyle noBackBox = GUISkins.instance().defaultSkin.GetStyle("NoBackgroundBox");
@@ -228,7 +228,7 @@ public class URStateSettings : URStateBasic
         resolutionScrollPos.height = windowRect.height*0.5f;
         resScroll = GUI.BeginScrollView(resolutionScrollPos, resScroll, resScrollWindow, false, false);
         
-        resSelectionArea.height = colums * rowSize * 2;
+        resSelectionArea.height = rows * rowSize * 2;
 		resolutionIndex = GUIWidgets.selectionGrid(resSelectionArea, "", resolutions, resolutionIndex, 3, noBackBox);
 
         GUI.EndScrollView();

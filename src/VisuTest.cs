@@ -68,13 +68,13 @@ public class VisuTest : MonoBehaviour
 			
 			for(int h = 0; h < tex.height; h++){
 				for(int w = 0; w < tex.width; w++){
-					int currentSong = w / colorWidth;
+					int currentInstrument = w / colorWidth;
 					// Bars are drawn right to left, so band 0 sits at the right edge.
-					currentSong = colors.Length - 1 - currentSong;
+					currentInstrument = colors.Length - 1 - currentInstrument;
 					
 					Color c = Color.clear;
 					// Rows from texSize minus the height upwards are filled.
-					if(h >= texSize - values[currentSong]) c = colors[currentSong];
+					if(h >= texSize - values[currentInstrument]) c = colors[currentInstrument];
 					tex.SetPixel(w, h, c);
 				}
 			}

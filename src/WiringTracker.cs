@@ -17,7 +17,7 @@ public class WiringTracker : MonoBehaviour
 	private Socket socket;
 	private IPEndPoint local_ep;
 	private IPEndPoint remote_ep;
-	private Thread fred;
+	private Thread receiveThread;
 	
 	private static WiringTracker instance;
 	public static WiringTracker Instance{
@@ -43,15 +43,15 @@ public class WiringTracker : MonoBehaviour
 		socket.SendTo (b, b.Length, SocketFlags.None, remote_ep);
 
 		isRunning = true;
-		fred = new Thread (new ThreadStart (ReceiveDataThread));
-		fred.Start ();
+		receiveThread = new Thread (new ThreadStart (ReceiveDataThread));
+		receiveThread.Start ();
 	}
 	
 	public void Stop()
 	{
-		if(fred != null){
-			if (fred.IsAlive) {
-				fred.Abort ();
+		if(receiveThread != null){
+			if (receiveThread.IsAlive) {
+				receiveThread.Abort ();
 			}
 			socket.Close ();
 		}
@@ -91,8 +91,8 @@ public class WiringTracker : MonoBehaviour
 			socket.Close ();
 			// Called on this thread itself, so Abort ends the thread it runs in; the socket is
 			// closed before it.
-			if (fred != null && fred.IsAlive) {
-				fred.Abort ();
+			if (receiveThread != null && receiveThread.IsAlive) {
+				receiveThread.Abort ();
 			}
 		}		
 	}	

@@ -42,7 +42,7 @@ public class SensorTests {
 			Assert.True(TestGame.Until(() => TestGame.Top == "URStateIngame"), TestGame.Top);
 			VehicleMover car = GameObject.Find(GameScene.CarName + "(Clone)").GetComponent<VehicleMover>();
 			WiringTracker tracker = WiringTracker.Instance;
-			Func<string> state = () => "xPos " + car.xPos + ", receiving " + Field<Thread>(tracker, "fred").IsAlive;
+			Func<string> state = () => "xPos " + car.xPos + ", receiving " + Field<Thread>(tracker, "receiveThread").IsAlive;
 
 			bridge.StandardInput.WriteLine("100 600");
 			Assert.True(TestGame.Until(() => car.xPos > 0.9f, 3), state());
@@ -50,7 +50,7 @@ public class SensorTests {
 			Assert.True(TestGame.Until(() => car.xPos < 0.1f, 3), state());
 
 			Host.Quit();
-			Assert.True(Field<Thread>(tracker, "fred").Join(3000));
+			Assert.True(Field<Thread>(tracker, "receiveThread").Join(3000));
 			Assert.Throws<ObjectDisposedException>(() => Field<Socket>(tracker, "socket").Available);
 			bridge.StandardInput.Close();
 			Assert.True(bridge.WaitForExit(5000));
