@@ -60,14 +60,14 @@ public class GUIWidgets {
 			int height = (int)GUI.skin.label.CalcSize(g).y;
 			// Writes to the log on every GUI event while the slider is shown.
 			Debug.Log("height: "+height);
-			int minHeight =  (int)3*height;
+			int minHeight =  3*height;
 			if(pos.height < minHeight)
 			{
 				pos.height = minHeight;
 			}
 			
 			GUI.Box(pos, label_);
-			pos.height = (float)0.33f*pos.height;
+			pos.height = 0.33f*pos.height;
 			pos.y+=pos.height;
 			
 			GUI.Label(pos, string.Format("{0:F2}", curVal));
@@ -85,7 +85,7 @@ public class GUIWidgets {
 			GUI.skin = GUISkins.instance().defaultMediumSkin;
 			GUIContent g = new GUIContent(label_);
 			int height = (int)GUI.skin.label.CalcSize(g).y;
-			int minHeight =  (int)3*height;
+			int minHeight =  3*height;
 			if(pos.height < minHeight)
 			{
 				pos.height = minHeight;
@@ -93,7 +93,7 @@ public class GUIWidgets {
 			actualPos = pos;
 			
 			GUI.Box(pos, label_);
-			pos.height = (float)0.33f*pos.height;
+			pos.height = 0.33f*pos.height;
 			pos.y+=pos.height;
 			
 			GUI.Label(pos, string.Format("{0:F2}", curVal));
@@ -109,7 +109,7 @@ public class GUIWidgets {
 			Rect vVal = new Rect(x, y + 50, sliderWidth -20, 30);
 			GUI.Label(vVal, string.Format("{0:F0}", curVal));
 	      	Rect slideR = new Rect(x + 10, y + 40, sliderWidth -20, 20);
-			return Mathf.RoundToInt(GUI.HorizontalSlider(slideR, (float)curVal, (float)minVal, (float)maxVal));
+			return Mathf.RoundToInt(GUI.HorizontalSlider(slideR, curVal, minVal, maxVal));
 		}
 
 		/// <summary>

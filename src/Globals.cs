@@ -52,8 +52,7 @@ public class Globals : MonoBehaviour {
 		glowCam.enabled = URConfig.instance().glow;
 
 		if (URConfig.instance().skate_control) {
-			WiringTracker wt = WiringTracker.Instance;
-			wt.Run();
+			WiringTracker.Instance.Run();
 		}
 	}
 

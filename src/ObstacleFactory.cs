@@ -39,8 +39,8 @@ public sealed class ObstacleFactory
 	{
 		// Returns the lane centre as a fraction of track width: with 4 lanes, lane 1 gives 0.125 +
 		// 0.25 = 0.375.
-		float width = 1.0f/((float)URConfig.instance().num_lanes);
-		return width/2.0f + ((float)lane)/((float)URConfig.instance().num_lanes);
+		float width = 1.0f/URConfig.instance().num_lanes;
+		return width/2.0f + (float)lane/URConfig.instance().num_lanes;
 	}
 	
 	private GameObject InstantiatePrefab(int bufferPos, string type, float xPos)

@@ -82,8 +82,8 @@ public class TrackBorder
 			
 			// Each row's left and right edges lie half the track width, _quadWidth * _numHQuads /
 			// 2, away from the row's centre along the base line.
-			Vector3 quadOriginLeft = ts.getPosAt(vert) - baseLine * ts._quadWidth * ((float)ts._numHQuads)/2;
-			Vector3 quadOriginRight = ts.getPosAt(vert) + baseLine * ts._quadWidth * ((float)ts._numHQuads)/2;
+			Vector3 quadOriginLeft = ts.getPosAt(vert) - baseLine * ts._quadWidth * ts._numHQuads/2;
+			Vector3 quadOriginRight = ts.getPosAt(vert) + baseLine * ts._quadWidth * ts._numHQuads/2;
 			
 			GenerateBorderVerts(vert, quadOriginLeft, quadOriginRight, normal, baseLine, forward);
     	}

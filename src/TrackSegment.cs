@@ -95,23 +95,23 @@ public class TrackSegment {
 		// Bend, slope and concave are stepped linearly from the predecessor's values to this
 		// segment's values over _numVQuads rows.
 		float concaveAt = concave_;
-		float concaveStep = (_concave - concave_) / (float) _numVQuads;
+		float concaveStep = (_concave - concave_) / _numVQuads;
 
 		float bendAt = bend_;
-		float bendStep = (_bend - bend_) / (float) _numVQuads;
+		float bendStep = (_bend - bend_) / _numVQuads;
 		
 		float slopeAt = slope_;
-		float slopeStep = (_slope - slope_) / (float) _numVQuads;
+		float slopeStep = (_slope - slope_) / _numVQuads;
 	
 		if(_previous == null) {
 			// Rows start at -width/2 along the base line, so the track is centred on endPoint.pos.
-			float tmp = -((float)_numHQuads) * 0.5f * _quadWidth;
+			float tmp = -_numHQuads * 0.5f * _quadWidth;
 			bendAt += bendStep;
 			concaveAt = concave_;
 
 			// Half a sine period across the row, so the hollow offset is 0 at both edges and
 			// concaveAt at the centre; with 12 quads each step is PI/12.
-			float innerStep  = Mathf.PI / (float)(_numHQuads);
+			float innerStep  = Mathf.PI / _numHQuads;
 			float angle = 0;
 			for(int i = 0; i < vertSideCount; i++) {
 				float val  = concaveAt * Mathf.Sin(angle);
@@ -141,10 +141,10 @@ public class TrackSegment {
 			float movement = _quadLength * slopeAt * 0.9f;
 			endPoint.Move(_quadLength - movement);
 
-			float tmp = -((float)_numHQuads) * 0.5f * _quadWidth;
+			float tmp = -_numHQuads * 0.5f * _quadWidth;
 			concaveAt += concaveStep;
 
-			float innerStep  = Mathf.PI / (float)(_numHQuads);
+			float innerStep  = Mathf.PI / _numHQuads;
 			float angle = 0;
 			for(int i = 0; i < vertSideCount; i++) {
 				int idx = j * vertSideCount + i;
@@ -360,7 +360,7 @@ public class TrackSegment {
 		
 		Vector3 right = _verts[right_idx];
 		Vector3 left = _verts[left_idx];
-		return -getForward(right, left, getNormalAt(line_, (float)xOffset_));
+		return -getForward(right, left, getNormalAt(line_, xOffset_));
 	}
 
 
@@ -395,8 +395,7 @@ public class TrackSegment {
 		
 		// The height difference is removed, so banking does not tilt the base line.
 		right.y = left.y;
-		Vector3 bl = (right - left).normalized;
-		return bl;
+		return (right - left).normalized;
 	}
 	
 	public float GetCurveAngleAt(int line) {

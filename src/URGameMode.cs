@@ -155,7 +155,7 @@ public class URGameMode
 	public virtual void GUIFunction()
 	{
 		// Divides by lengthInBuffers, which must be nonzero.
-		float progress = (float)AudioPlayer.Instance.GetBufferPosition()/(float)AudioAnalyzer.Instance.lengthInBuffers; 
+		float progress = (float)AudioPlayer.Instance.GetBufferPosition()/AudioAnalyzer.Instance.lengthInBuffers; 
 		GUIWidgets.SongProgressBar(songProgressPos,progress, false);
 		
 		GUI.DrawTexture(pointsPos, pointsScreenTex);

@@ -239,7 +239,7 @@ public class URStateFileSelection : URStateBasic
 		GUI.skin = GUISkins.instance().defaultSkin;
 		rRect.x = 0.14f * Screen.width;
 		rRect.y += rRect.height + viewHeight + ControlsOffsetY;
-		rRect.width = (int)viewWidth;
+		rRect.width = viewWidth;
 		if (GUI.Button(rRect, "BACK"))
 			URStateManager.instance().removeTop();
 		

@@ -191,7 +191,7 @@ public class URStateMainMenu : URStateBasic
 		// Skin is switched after "Select Song" so only that button uses the small skin.
 		GUI.skin = GUISkins.instance().defaultSkin;
 		//settings button
-		buttonPos.y += buttonOffset + buttonPos.height; ;
+		buttonPos.y += buttonOffset + buttonPos.height;
 		buttonPos.height = 0.1f * Screen.height;
 
 		if (GUI.Button(buttonPos, "Settings"))

@@ -53,9 +53,7 @@ class URStateManager
 
     public URStateBasic popState()
     {
-        URStateBasic ret = _states.pop();
-        
-        return ret;
+        return _states.pop();
     }
 
     public URStateBasic top()

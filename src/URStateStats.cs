@@ -102,16 +102,15 @@ public class URStateStats : URStateBasic
     GUI.Label(r8,"red Blocks: "+ gs.redHits+" / "+gs.redBlocks );
     
     // Calculate percent
-    URConfig c = URConfig.instance();
 	int x = URConfig.instance().difficulty_index+1;
     //a small style modification for the next label
     GUIStyle myBoxStyle = new GUIStyle();
     myBoxStyle.normal.textColor = new Color(0.0f,0.0f,1.0f);
     myBoxStyle.alignment = TextAnchor.MiddleCenter;
-	myBoxStyle.normal.background = brightGUIBackGround;;
+	myBoxStyle.normal.background = brightGUIBackGround;
     // Red blocks are left out of the percentage. With no green or blue blocks this is 0/0, which
     // gives NaN in float math rather than an exception.
-    float percent = (float)(gs.greenHits+gs.blueHits)/(float)(gs.blueBlocks+gs.greenBlocks)*100;
+    float percent = (float)(gs.greenHits+gs.blueHits)/(gs.blueBlocks+gs.greenBlocks)*100;
     
     Rect r9 = new Rect(10,350,Screen.width/2,40);
     GUI.Label(r9,"Difficulty Factor: X"+x,myBoxStyle);
@@ -142,8 +141,7 @@ public class URStateStats : URStateBasic
 				ap.Pause();
 			 }
 			// Start new Game
-			URStatePreRoll uspr = gameObject.AddComponent<URStatePreRoll>();
-			URStateManager.instance().pushState(uspr);
+			URStateManager.instance().pushState(gameObject.AddComponent<URStatePreRoll>());
 		 }
 	 
 	 Rect select_rect = new Rect(Screen.width-380,320,350,90);

@@ -100,9 +100,8 @@ public class WiringReader
                         Thread.Sleep(10);
                     }
                 }
-                int temp = 10;
                 // Sends the text "10" as a start signal once the device responds.
-                port.Write(temp.ToString());
+                port.Write("10");
             }
             catch (Exception e)
             {
