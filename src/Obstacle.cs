@@ -81,7 +81,7 @@ public class Obstacle : MonoBehaviour {
 
 		// The block is active only near playback. For index 1000 and animationDistance 150,
 		// the buffer position must lie strictly between 850 and 1150.
-		if( Mathf.Abs(ap.GetPosition()/AudioAnalyzer.AUDIOBUFFER_SIZE - index ) < animationDistance ){
+		if( Mathf.Abs(ap.GetBufferPosition() - index ) < animationDistance ){
 			light.enabled = true;
 			//Wiggle
 			if(yOffset.magnitude > (originalNormal * maxYOffset).magnitude) {

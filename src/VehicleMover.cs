@@ -83,10 +83,7 @@ public class VehicleMover : MonoBehaviour
 		}
 		
 		
-		pos = ap.GetPosition ();
-		// Sample position divided by the buffer size gives the buffer index used by the track, as in
-		// AudioPlayer.GetBufferPosition.
-		pos = pos / AudioAnalyzer.AUDIOBUFFER_SIZE;
+		pos = ap.GetBufferPosition ();
 
 		Vector3 normal = TrackGenerator.instance().getNormalAt(pos,xPos);
 		if (ap.IsPlaying()) {
